@@ -1,6 +1,7 @@
 // Example host: does the part of the host program that loads the plug-in, which is not on these
 // machines. It describes the plug-in, checks a skin file and unpacks it into a folder.
 using System;
+using System.Drawing;
 using PackageProcessor.Unispim;
 using UniversalPackageBuilder.Lib;
 
@@ -15,7 +16,8 @@ namespace Example
             plugin.ActionChanged += (sender, text) => Console.WriteLine("[操作] " + text);
             plugin.ProgressChanged += (sender, text) => Console.WriteLine("[进度] " + plugin.CurrentIndex + "/" + plugin.FileCount + " " + text);
 
-            Console.WriteLine(handler.Name + " " + handler.Version + " (*." + handler.DefaultFileExt + ", 图标 " + handler.Icon.Width + "x" + handler.Icon.Height + ")");
+            Image icon = handler.Icon;
+            Console.WriteLine(handler.Name + " " + handler.Version + " (*." + handler.DefaultFileExt + ", 图标 " + icon.Width + "x" + icon.Height + ")");
             Console.WriteLine(handler.Description);
             if (args.Length != 2)
             {

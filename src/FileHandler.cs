@@ -10,8 +10,8 @@ namespace PackageProcessor.Unispim
     public class FileHandler : FileHandlerBase, IFileHandler
     {
         //文件头中紫光输入法皮肤的标识
-        const int m_Unispim_Flag_v2 = 336075156;
-        const int m_Unispim_Flag_v3 = 336009620;
+        const int m_Unispim_Flag_v2 = FileHeader.StandardHeader1;
+        const int m_Unispim_Flag_v3 = FileHeader.StandardHeader2;
 
         public HeaderVerifyResult VerifyFile(string path)
         {
@@ -28,8 +28,6 @@ namespace PackageProcessor.Unispim
                 try
                 {
                     int file_flag = br.ReadInt32();
-                    // These flags must stay equal to FileHeader.StandardHeader1 and
-                    // StandardHeader2, or detection and extraction disagree.
                     if (file_flag != m_Unispim_Flag_v2 && file_flag != m_Unispim_Flag_v3)
                     {
                         return HeaderVerifyResult.Unrecognized;

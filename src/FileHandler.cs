@@ -24,8 +24,7 @@ namespace PackageProcessor.Unispim
                     return HeaderVerifyResult.Unknown;
                 }
 
-                BinaryReader br = new BinaryReader(fs);
-                try
+                using (BinaryReader br = new BinaryReader(fs))
                 {
                     int file_flag = br.ReadInt32();
                     if (file_flag != m_Unispim_Flag_v2 && file_flag != m_Unispim_Flag_v3)
@@ -34,11 +33,6 @@ namespace PackageProcessor.Unispim
                     }
 
                     return HeaderVerifyResult.Recognized;
-                }
-                finally
-                {
-                    if (br != null)
-                        br.Dispose();
                 }
             }
         }

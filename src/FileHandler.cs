@@ -47,9 +47,9 @@ namespace PackageProcessor.Unispim
                 if (!header.Read(fs))
                     throw new InvalidOperationException("错误的文件类型");
 
-                base.CurrentIndex = 0;
-                base.FileLength = fs.Length;
-                base.FileCount = header.Items.Count;
+                this.CurrentIndex = 0;
+                this.FileLength = fs.Length;
+                this.FileCount = header.Items.Count;
 
                 OnProgressChanged("正在释放文件");
                 OnActionChanged("【信息】 皮肤名：" + header.SkinName + " (版本特征码：" + BitConverter.ToInt32(header.Header, 0) + ")");
@@ -57,7 +57,7 @@ namespace PackageProcessor.Unispim
                 {
                     var item = header.Items[i];
 
-                    base.CurrentIndex++;
+                    this.CurrentIndex++;
 
                     OnProgressChanged(item.FileName);
 
